@@ -1,0 +1,9 @@
+public enum BoosterType
+{
+    PRE_LEVEL_EXTRA_MOVES,
+    PRE_LEVEL_STRIPE_BOMBS,
+    PRE_LEVEL_SUPER_COLORS,
+    HUMMER,
+    BRUSH,
+    SUPER_COLOR
+}

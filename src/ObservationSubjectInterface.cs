@@ -1,0 +1,8 @@
+public interface ObservationSubjectInterface
+{
+    void Attach(ObserverInterface observer);
+
+    void Detach(ObserverInterface observer);
+
+    void Notify();
+}
