@@ -40,9 +40,10 @@ public sealed class LifeMeterView : View, ObserverInterface
     {
         contextView = contextViewGameObject.GetComponent<ContextView>();
 
-        // Attached before base.Start so timer notifications reach this view from the start;
-        // detached in OnDestroy.
+        // Attached before base.Start so timer and life notifications reach this view from the
+        // start; detached in OnDestroy.
         this.playerLifeTimer.Attach(this);
+        this.playerLife.Attach(this);
 
         base.Start();
 
@@ -52,6 +53,7 @@ public sealed class LifeMeterView : View, ObserverInterface
     protected override void OnDestroy()
     {
         this.playerLifeTimer.Detach(this);
+        this.playerLife.Detach(this);
 
         base.OnDestroy();
     }
@@ -91,7 +93,7 @@ public sealed class LifeMeterView : View, ObserverInterface
         if (this.tickingCoroutine != null)
         {
             Debug.Log("@@@> StopTicking()");
-            StopCoroutine(this.tickingCoroutine);
+            this.contextView.StopCoroutine(this.tickingCoroutine);
             this.SetTimeText(string.Empty);
             this.tickingCoroutine = null;
             this.isTimerEnd = false;

@@ -68,6 +68,7 @@ public class LifeShopView : PopupView
 
         if (facebookManager.IsLoggedIn())
         {
+            OnLoginComplete();
         }
         
         base.Show();

@@ -115,6 +115,8 @@ public abstract class PopupView : View
         currentOrientation = Input.deviceOrientation;
 
         gemMeterView = FindObjectOfType<GemMeterView>();
+
+        this.popups.Push(this);
     }
 
     protected override void Awake()
