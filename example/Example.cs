@@ -25,14 +25,14 @@ public static class Example
     public static void Main(string[] args)
     {
         LoadScene(args.Length > 0 ? int.Parse(args[0]) : 5, args.Length > 1 ? int.Parse(args[1]) : 0);
-        Engine.Run(0);
         Print();
         for (string line; (line = Console.ReadLine()) != null;)
             Execute(line);
     }
 
     /// <summary>
-    /// Loads the scene, saved as the editor would have, with the player's saved lives and gems.
+    /// Loads the scene, saved as the editor would have, with the player's saved lives and gems,
+    /// and runs its first frame.
     /// </summary>
     public static void LoadScene(int lives, int gems)
     {
@@ -69,6 +69,7 @@ public static class Example
             Set(loading, image, node.AddComponent<Image>());
         }
         loadingRoot.SetActive(true);
+        Engine.Run(0);
     }
 
     public static DatabaseManager Database() => context.injectionBinder.GetInstance<DatabaseManager>();
