@@ -432,7 +432,7 @@ namespace UnityEngine
             var now = (float)clock.Elapsed.TotalSeconds;
             Time.deltaTime = now - Time.time;
             Time.time = now;
-            foreach (var behaviour in GameObject.Active().SelectMany(o => o.components).OfType<MonoBehaviour>())
+            foreach (var behaviour in GameObject.Active().SelectMany(o => o.components).OfType<MonoBehaviour>().ToList())
             {
                 if (behaviour.enabled && behaviour.gameObject.activeInHierarchy)
                     behaviour.Tick();

@@ -295,7 +295,7 @@ public class Tests
         Example.LoadScene(4, 0);
         Example.Execute("timer 10");
         Assert.Equal("29:50", LifeTime);
-        Example.Execute("timer 1800");
+        Example.Execute("timer 1800.5");
         Assert.Equal("00:00", LifeTime);
         Engine.Run(1.3f);
         Assert.Equal(5, Example.Database().GetLife());
@@ -309,7 +309,7 @@ public class Tests
         Assert.Null(LifeTime);
 
         Example.LoadScene(3, 20);
-        Example.Execute("timer 1800");
+        Example.Execute("timer 1800.5");
         Engine.Run(1.3f);
         Assert.Equal(4, Example.Database().GetLife());
         Assert.Equal("30:00", LifeTime);
@@ -324,11 +324,11 @@ public class Tests
     [Fact]
     public void BoosterShopShowsEachBooster()
     {
-        foreach (var (type, icon, price) in new[] { ("HUMMER", "Hammer", "50"), ("BRUSH", "Brush", "95"), ("SUPER_COLOR", "SuperColor", "175") })
+        foreach (var (type, icon, text, price) in new[] { ("HUMMER", "Hammer", "Hammer", "50"), ("BRUSH", "Brush", "Horizontal", "95"), ("SUPER_COLOR", "SuperColor", "Super color", "175") })
         {
             Example.Execute("booster " + type);
             var shop = Example.Top();
-            Assert.Contains(icon == "SuperColor" ? "Super color" : icon == "Brush" ? "stripe" : "Hammer", Text(shop, "Description"));
+            Assert.StartsWith(text, Text(shop, "Description"));
             foreach (var other in new[] { "Hammer", "Brush", "SuperColor" })
                 Assert.Equal(other == icon, Shown(shop, other));
             Assert.Equal("x 3", Text(shop, "Bundle", "Amount"));
