@@ -153,10 +153,11 @@ public static class Example
                 case "screen":
                     Screen.SetResolution(int.Parse(a[1]), int.Parse(a[2]), true);
                     canvas.GetComponent<RectTransform>().sizeDelta = new Vector2(Screen.width, Screen.height);
-                    if (Top() != null && Utils.IsLandscape())
-                        Top().UseLandscapeLayout();
-                    else if (Top() != null)
-                        Top().UsePortraitLayout();
+                    var top = Top();
+                    if (top != null && Utils.IsLandscape())
+                        top.UseLandscapeLayout();
+                    else if (top != null)
+                        top.UsePortraitLayout();
                     break;
                 case "scene":
                     LoadScene(Database().GetLife(), Database().GetGem());
