@@ -113,12 +113,17 @@ public sealed class HDShroudView : MonoBehaviour
     private IEnumerator CoroutineFade(bool inOrOut, TweenCallback onComplete)
     {
         // Fade-out decrements first so only the last outstanding fade-in actually animates the
-        // shroud away.
+        // shroud away; a fade-in is counted at once, so a fade-out during it sees its reference
+        // and a second FadeIn meanwhile does not animate.
         if (!inOrOut)
         {
             this.references--;
         }
-        if (this.references == 0)
+        else
+        {
+            this.references++;
+        }
+        if (this.references == (inOrOut ? 1 : 0))
         {
             this.SetVisible(true);
             var fadeOpacity = new System.Action<float>(delegate(float t)
@@ -139,12 +144,6 @@ public sealed class HDShroudView : MonoBehaviour
             // the duration.
             fadeOpacity(FADE_DURATION);
             this.SetVisible(inOrOut);
-        }
-        if (inOrOut)
-        {
-            // Counted only after the fade, so a second FadeIn started during the first also sees
-            // zero and animates too.
-            this.references++;
         }
         if (onComplete != null)
         {

@@ -63,6 +63,11 @@ public class Tests
     public void ShroudCountsNestedFadesAndKeepsACustomOpacityForOneFadeIn()
     {
         HDShroudView.FadeIn();
+        Engine.Run(0.1f);
+        HDShroudView.FadeOut(null);
+        Engine.Run(0.4f);
+        Assert.False(Shroud.enabled);
+        HDShroudView.FadeIn();
         Engine.Run(0.4f);
         var innerShown = false;
         HDShroudView.FadeIn(() => innerShown = true);
