@@ -58,6 +58,8 @@ public class LoadingView : MonoBehaviour
         // Ignored while already in the requested state, so repeated calls start no extra fades.
         if (instance != null && instance.isVisible != value)
         {
+            // A fade still running is stopped, so an older hide can't deactivate a later show.
+            instance.StopAllCoroutines();
             instance.StartCoroutine(instance.CoroutineSettingVisible(value));
         }
     }

@@ -150,6 +150,8 @@ namespace UnityEngine
                 Engine.coroutines.Remove(routine);
         }
 
+        public void StopAllCoroutines() => Engine.coroutines.RemoveAll(c => c.owner == this);
+
         internal void Wake()
         {
             if (!awake)
@@ -173,7 +175,7 @@ namespace UnityEngine
         {
             if (awake)
                 Send("OnDestroy");
-            Engine.coroutines.RemoveAll(c => c.owner == this);
+            StopAllCoroutines();
         }
 
         // A message is found by name on the class or its bases, whatever its access.

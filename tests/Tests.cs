@@ -103,6 +103,11 @@ public class Tests
         Example.Execute("scene");
         Assert.Same(loading, LoadingView.instance);
         Example.Execute("loading off");
+        Engine.Run(0.1f);
+        Example.Execute("loading on");
+        Engine.Run(0.5f);
+        Assert.True(Shown(loading, "ring"));
+        Example.Execute("loading off");
         Engine.Run(0.5f);
         Assert.False(Shown(loading, "backdrop"));
         Assert.False(Shown(loading, "ring"));
