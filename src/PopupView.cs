@@ -418,6 +418,8 @@ public abstract class PopupView : View
         {
             this.popups.Pop();
         }
+
+        base.OnDestroy();
     }
 
     public void SetOnCancel(TweenCallback callback)
