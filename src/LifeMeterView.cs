@@ -54,6 +54,7 @@ public sealed class LifeMeterView : View, ObserverInterface
     {
         this.playerLifeTimer.Detach(this);
         this.playerLife.Detach(this);
+        this.StopTicking();
 
         base.OnDestroy();
     }
