@@ -63,8 +63,7 @@ public sealed class LifeMeterView : View, ObserverInterface
     {
         if (theChangedSubject == this.playerLifeTimer)
         {
-            var state = playerLifeTimer.GetState();
-            switch (state)
+            switch (playerLifeTimer.GetState())
             {
 
                 // Only START is handled; other timer states leave the countdown as it is.

@@ -87,8 +87,7 @@ public class LoadingView : MonoBehaviour
             yield return new WaitForEndOfFrame();
         }
 
-        var transparentColor = new Color(1f, 1f, 1f, !value ? 0 : 1);
-        this.ring.color = transparentColor;
+        this.ring.color = new Color(1f, 1f, 1f, !value ? 0 : 1);
 
         if (!value)
         {
