@@ -263,10 +263,10 @@ public abstract class PopupView : View
         {
             // Guards against double hide; once set, later Hide calls do nothing for slide types.
             this.isDestroying = true;
-            var sequence1 = DOTween.Sequence();
-            sequence1.Append(
+            var sequence = DOTween.Sequence();
+            sequence.Append(
                 this.transform.DOLocalMove(toPos, duration, false).SetEase(easeType));
-            sequence1.AppendCallback(delegate()
+            sequence.AppendCallback(delegate()
             {
                 // The shroud fades after the slide finishes; the callback runs after Destroy is
                 // requested.
@@ -288,8 +288,8 @@ public abstract class PopupView : View
         if (!this.isDestroying)
         {
             this.isDestroying = true;
-            var sequence1 = DOTween.Sequence();
-            sequence1.AppendCallback(delegate()
+            var sequence = DOTween.Sequence();
+            sequence.AppendCallback(delegate()
             {
                 HDShroudView.FadeOut(delegate()
                 {
@@ -342,31 +342,30 @@ public abstract class PopupView : View
             // At least 400 canvas units high; e.g. a 1600 canvas and 500-high panel gives 640/500
             // = 1.28.
             scale = Mathf.Max(400f, mainCanvasRect.height * 0.4f) / rect.height;
-            var mainCanvasWidth = (float)mainCanvasRect.width / scale;
+            var mainCanvasWidth = mainCanvasRect.width / scale;
 
             var background = this.transform.Find("Background").gameObject;
-            var backgroundRect = background.GetComponent<RectTransform>().rect;
-            var backgroundWidth = backgroundRect.width;
+            var backgroundWidth = background.GetComponent<RectTransform>().rect.width;
 
-            var popupWindowLeft = background.transform.Find("Left Side").gameObject;
-            var popupWindowRight = background.transform.Find("Right Side").gameObject;
+            var leftSide = background.transform.Find("Left Side").gameObject;
+            var rightSide = background.transform.Find("Right Side").gameObject;
 
             // Side panels fill the space each side of the background, in unscaled units since the
             // panel is scaled.
-            var popupWindowWidth = (mainCanvasWidth - backgroundWidth) / 2;
+            var sideWidth = (mainCanvasWidth - backgroundWidth) / 2;
 
-            popupWindowLeft.GetComponent<RectTransform>().sizeDelta = new Vector2(popupWindowWidth, rect.height);
-            popupWindowRight.GetComponent<RectTransform>().sizeDelta = new Vector2(popupWindowWidth, rect.height);
+            leftSide.GetComponent<RectTransform>().sizeDelta = new Vector2(sideWidth, rect.height);
+            rightSide.GetComponent<RectTransform>().sizeDelta = new Vector2(sideWidth, rect.height);
 
-            popupWindowLeft.transform.localPosition = new Vector3(-(backgroundWidth + popupWindowWidth) * 0.5f, 0, 0);
-            popupWindowRight.transform.localPosition = new Vector3((backgroundWidth + popupWindowWidth) * 0.5f, 0, 0);
+            leftSide.transform.localPosition = new Vector3(-(backgroundWidth + sideWidth) * 0.5f, 0, 0);
+            rightSide.transform.localPosition = new Vector3((backgroundWidth + sideWidth) * 0.5f, 0, 0);
         }
         else if (alignType == AlignType.STRETCH_HORIZONTALLY)
         {
             scale = Mathf.Max(400f, mainCanvasRect.height * 0.4f) / rect.height;
             // Capped so the scaled panel is never wider than the canvas.
             scale = Mathf.Min(scale, mainCanvasRect.width / rect.width);
-            var mainCanvasWidth = (float)mainCanvasRect.width / scale;
+            var mainCanvasWidth = mainCanvasRect.width / scale;
 
             var background = this.transform.Find("Background").gameObject;
             background.GetComponent<RectTransform>().sizeDelta = new Vector2(mainCanvasWidth, rect.height);
@@ -378,11 +377,10 @@ public abstract class PopupView : View
             else
                 scale = mainCanvasRect.height * 1f / rect.height;
 
-            var srs = this.transform.GetComponentsInChildren<ScrollRect>();
-            foreach (var sr in srs)
+            foreach (var scrollRect in this.transform.GetComponentsInChildren<ScrollRect>())
             {
                 // Viewport height divided by scale, so after scaling it matches the canvas height.
-                sr.viewport.sizeDelta = new Vector2(sr.viewport.sizeDelta.x, (float)mainCanvasRect.height / scale);
+                scrollRect.viewport.sizeDelta = new Vector2(scrollRect.viewport.sizeDelta.x, mainCanvasRect.height / scale);
             }
         }
 
