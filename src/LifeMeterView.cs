@@ -133,7 +133,7 @@ public sealed class LifeMeterView : View, ObserverInterface
 
         double seconds;
         // The +1 keeps 00:00 on screen for a second; e.g. 125.4 s left shows as 02:05.
-        while ((seconds = duration - (System.DateTime.Now - started).TotalSeconds + 1) >= 0)
+        while ((seconds = duration - (DateTime.Now - started).TotalSeconds + 1) >= 0)
         {
             this.SetTimeText(string.Format("{0:D2}:{1:D2}", (int)seconds / 60, (int)seconds % 60));
             if (isTimerEnd)

@@ -90,7 +90,7 @@ public class LifeShopView : PopupView
     /// </summary>
     public void OnLoginComplete ()
     {
-        if (Facebook.Unity.FB.IsLoggedIn)
+        if (FB.IsLoggedIn)
         {
             facebookManager.GetSelfID(null, null);
             
